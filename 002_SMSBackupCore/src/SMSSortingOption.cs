@@ -1,0 +1,9 @@
+namespace SMSBackup.Core {
+    /// <summary>
+    /// Order in which messages are listed.
+    /// </summary>
+    public enum SMSSortingOption {
+        SortByConversation,
+        SortByTimeDesending
+    }
+}

@@ -187,7 +187,7 @@ namespace SMSBackup
                         msgs = MainViewModel.Instance.OriginMessages;
                     }
 
-                    if (ct == SMSExportType.Text)
+                    if (ct == SMSExportType.TXT)
                     {
                         SMSWriter.WriteSMSListToTxt(msgs, "sms_export.txt");
                     }
@@ -212,7 +212,7 @@ namespace SMSBackup
 
                     SMSExportType ct = (SMSExportType)e.Result;
 
-                    MessageBox.Show(string.Format(AppResources.Info_ExportSuccess, ct == SMSExportType.Text ? "sms_export.txt" : "sms_export.xml"));
+                    MessageBox.Show(string.Format(AppResources.Info_ExportSuccess, ct == SMSExportType.TXT ? "sms_export.txt" : "sms_export.xml", G.AppID));
                 };
         }
 

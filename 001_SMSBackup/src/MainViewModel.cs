@@ -68,7 +68,7 @@ namespace SMSBackup
                 {
                     messageType = value;
 
-                    if (messageType == MessageType.ShortMessage)
+                    if (messageType == MessageType.SMS)
                     {
                         OriginMessages = originShortMsgs;
                     }
@@ -424,7 +424,7 @@ namespace SMSBackup
 
         internal void RefreshMessageType()
         {
-            OriginMessages = MessageType == MessageType.ShortMessage ? originShortMsgs : originMessengerMsgs;
+            OriginMessages = MessageType == MessageType.SMS ? originShortMsgs : originMessengerMsgs;
         }
 
         public event EventHandler BeginApplyFilter;

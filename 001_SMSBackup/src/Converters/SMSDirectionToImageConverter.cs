@@ -24,8 +24,8 @@ namespace SMSBackup.Converters
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             SMSDirection dir = (SMSDirection)value;
-            // Any direction other than Recv gets the send icon.
-            if (dir != SMSDirection.Recv)
+            // Any direction other than Receive gets the send icon.
+            if (dir != SMSDirection.Receive)
             {
                 return imageSend;
             }

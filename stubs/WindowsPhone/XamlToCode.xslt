@@ -25,7 +25,7 @@ namespace </xsl:text><xsl:value-of select="$namespace"/><xsl:text> {
     public partial class </xsl:text><xsl:value-of select="substring-after(@x:Class, concat($namespace, '.'))"/><xsl:text> {
 </xsl:text>
     <xsl:for-each select="$named">
-      <xsl:text>        internal </xsl:text><xsl:call-template name="type"/><xsl:text> </xsl:text><xsl:value-of select="@x:Name"/><xsl:text>;
+      <xsl:text>        internal </xsl:text><xsl:call-template name="type"/><xsl:value-of select="concat(' ', @x:Name)"/><xsl:text>;
 </xsl:text>
     </xsl:for-each>
     <xsl:text>

@@ -43,7 +43,12 @@ namespace System.Windows.Data {
                     break;
                 }
                 Watch(value as INotifyPropertyChanged, step);
-                value = value.GetType().GetProperty(step).GetValue(value, null);
+                try {
+                    value = value.GetType().GetProperty(step).GetValue(value, null);
+                } catch (TargetInvocationException) {
+                    // As on the phone, a getter that throws leaves the binding without a value.
+                    value = null;
+                }
             }
             if (binding.Converter != null) {
                 value = binding.Converter.Convert(value, property.PropertyType, null, CultureInfo.CurrentCulture);

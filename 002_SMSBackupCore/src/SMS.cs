@@ -109,7 +109,7 @@ namespace SMSBackup.Core
 
         public static List<SMS> OrderMessage(List<SMS> messages)
         {
-            if (SMSSetting.Instance.SortingOption == SortingOption.GroupByPhoneNumber)
+            if (SMSSetting.Instance.SortingOption == SMSSortingOption.SortByConversation)
             {
 
                 // Sorting before grouping keeps each group's messages newest first, and groups

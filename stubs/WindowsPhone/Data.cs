@@ -38,8 +38,10 @@ namespace System.Windows.Data {
             watched.Clear();
             object value = binding.Source ?? target.DataContext;
             string[] steps = string.IsNullOrEmpty(binding.Path) ? new string[0] : binding.Path.Split('.');
+            bool resolved = value != null;
             foreach (string step in steps) {
                 if (value == null) {
+                    resolved = false;
                     break;
                 }
                 Watch(value as INotifyPropertyChanged, step);
@@ -48,9 +50,11 @@ namespace System.Windows.Data {
                 } catch (TargetInvocationException) {
                     // As on the phone, a getter that throws leaves the binding without a value.
                     value = null;
+                    resolved = false;
                 }
             }
-            if (binding.Converter != null) {
+            // As on the phone, a path that cannot be followed gives no value and skips the converter.
+            if (resolved && binding.Converter != null) {
                 value = binding.Converter.Convert(value, property.PropertyType, null, CultureInfo.CurrentCulture);
             }
             if (value == null && property.PropertyType.IsValueType) {

@@ -155,6 +155,12 @@ namespace PhoneHost {
             } else if (element is DatePicker) {
                 DatePicker date = (DatePicker)element;
                 screen.AppendLine(Line(date.Header) + " " + (date.Value.HasValue ? date.Value.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) : "-") + name);
+            } else if (element is RichTextBox) {
+                foreach (Paragraph paragraph in ((RichTextBox)element).Blocks.OfType<Paragraph>()) {
+                    foreach (Inline inline in paragraph.Inlines) {
+                        screen.Append(inline is Run ? ((Run)inline).Text : inline is LineBreak ? Environment.NewLine : string.Empty);
+                    }
+                }
             } else if (element is StackPanel && ((StackPanel)element).Orientation == Orientation.Horizontal) {
                 string line = Line(element);
                 if (line.Length > 0) {
@@ -196,10 +202,6 @@ namespace PhoneHost {
             }
             if (element is Border) {
                 return Line(((Border)element).Child);
-            }
-            if (element is RichTextBox) {
-                return string.Join(" / ", ((RichTextBox)element).Blocks.OfType<Paragraph>().Select(p =>
-                    string.Concat(p.Inlines.Select(i => i is Run ? ((Run)i).Text : i is LineBreak ? " / " : string.Empty))));
             }
             return element is UIElement ? string.Empty : Flat(Convert.ToString(element, CultureInfo.CurrentCulture));
         }

@@ -50,11 +50,18 @@ namespace SMSBackup.Tests.App
         /// <summary>Types a command, with the answers for the message boxes it asks.</summary>
         public string Do(string command, params string[] answersToGive)
         {
+            if (Begin(command, answersToGive) == null)
+                return null;
+            Host.WaitIdle();
+            return Host.Screen();
+        }
+
+        /// <summary>Types a command and returns the screen at once, while its work may still run.</summary>
+        public string Begin(string command, params string[] answersToGive)
+        {
             foreach (string answer in answersToGive)
                 answers.Enqueue(answer);
             Assert.Null(Host.Do(command));
-            if (Host.Running)
-                Host.WaitIdle();
             return Host.Running ? Host.Screen() : null;
         }
 

@@ -120,9 +120,7 @@ namespace System.Windows.Controls {
 
     public class Slider : RangeBase { }
 
-    public class ProgressBar : RangeBase {
-        public bool IsIndeterminate { get; set; }
-    }
+    public class ProgressBar : RangeBase { }
 
     [ContentProperty("Blocks")]
     public class RichTextBox : Control {
@@ -131,7 +129,6 @@ namespace System.Windows.Controls {
         }
 
         public BlockCollection Blocks { get; private set; }
-        public bool IsReadOnly { get; set; }
     }
 
     /// <summary>
@@ -265,7 +262,7 @@ namespace System.Windows.Controls.Primitives {
                 double old = this.value;
                 this.value = Math.Max(Minimum, Math.Min(Maximum, value));
                 if (old != this.value && ValueChanged != null) {
-                    ValueChanged(this, new RoutedPropertyChangedEventArgs<double>(old, this.value));
+                    ValueChanged(this, new RoutedPropertyChangedEventArgs<double>());
                 }
             }
         }
@@ -332,21 +329,8 @@ namespace System.Windows.Documents {
 
     public class LineBreak : Inline { }
 
-    [ContentProperty("Inlines")]
     public class Hyperlink : Inline {
-        public Hyperlink() {
-            Inlines = new InlineCollection();
-        }
-
-        public InlineCollection Inlines { get; private set; }
         public Uri NavigateUri { get; set; }
-        public event RoutedEventHandler Click;
-
-        internal void OnClick() {
-            if (Click != null) {
-                Click(this, new RoutedEventArgs());
-            }
-        }
     }
 }
 
@@ -355,9 +339,7 @@ namespace System.Windows.Media {
 }
 
 namespace System.Windows.Media.Imaging {
-    public class BitmapSource : ImageSource { }
-
-    public class BitmapImage : BitmapSource {
+    public class BitmapImage : ImageSource {
         public BitmapImage(Uri uriSource) {
             UriSource = uriSource;
         }

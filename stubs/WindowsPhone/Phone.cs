@@ -28,10 +28,6 @@ namespace System.Windows.Navigation {
             this.frame = frame;
         }
 
-        public bool CanGoBack {
-            get { return frame.CanGoBack; }
-        }
-
         public bool Navigate(Uri source) {
             return frame.Navigate(source);
         }

@@ -134,14 +134,7 @@ namespace System.Windows {
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
-    public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs {
-        public RoutedPropertyChangedEventArgs(T oldValue, T newValue) {
-            OldValue = oldValue;
-            NewValue = newValue;
-        }
-        public T OldValue { get; private set; }
-        public T NewValue { get; private set; }
-    }
+    public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs { }
 
     public delegate void RoutedPropertyChangedEventHandler<T>(object sender, RoutedPropertyChangedEventArgs<T> e);
 

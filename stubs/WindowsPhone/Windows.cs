@@ -124,8 +124,12 @@ namespace System.Windows {
                 if (child.Parent != null && child.Parent != this) {
                     throw new InvalidOperationException("Element is already the child of another element.");
                 }
+                object inherited = child.DataContext;
                 child.Parent = this;
-                child.RefreshBindings();
+                // Bindings follow the DataContext, so they are read again only when it changes here.
+                if (inherited != child.DataContext) {
+                    child.RefreshBindings();
+                }
             }
         }
     }

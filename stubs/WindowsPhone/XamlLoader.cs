@@ -38,9 +38,9 @@ namespace System.Windows.Xaml {
         /// <summary>Reads "/Assembly;component/path" onto the component.</summary>
         public static void Load(object component, Uri resourceLocator) {
             string path = resourceLocator.OriginalString;
-            int component_ = path.IndexOf(";component", StringComparison.Ordinal);
-            if (component_ >= 0) {
-                path = path.Substring(component_ + ";component".Length);
+            int marker = path.IndexOf(";component", StringComparison.Ordinal);
+            if (marker >= 0) {
+                path = path.Substring(marker + ";component".Length);
             }
             Assembly app = component.GetType().Assembly;
             Dictionary<string, object> names = new Dictionary<string, object>();

@@ -79,6 +79,9 @@ namespace PhoneHost {
             string name = command.Trim().Substring(words[0].Length).Trim();
             object control = Page.FindName(words[1]);
             string value = words.Length > 2 ? words[2] : null;
+            int index;
+            double number;
+            DateTime date;
             if (verb == "tap" && control is ButtonBase) {
                 ((ButtonBase)control).OnClick();
             } else if (verb == "tap") {
@@ -89,16 +92,17 @@ namespace PhoneHost {
                 item.OnClick();
             } else if (control == null) {
                 return "no control named " + words[1];
-            } else if (verb == "pick" && control is Selector && value != null) {
-                ((Selector)control).SelectedIndex = int.Parse(value, CultureInfo.InvariantCulture);
+            } else if (verb == "pick" && control is Selector && int.TryParse(value, out index)
+                && index >= 0 && index < ((Selector)control).Containers.Count) {
+                ((Selector)control).SelectedIndex = index;
             } else if ((verb == "check" || verb == "uncheck") && control is ToggleButton) {
                 ((ToggleButton)control).IsChecked = verb == "check";
-            } else if (verb == "set" && control is RangeBase && value != null) {
-                ((RangeBase)control).Value = double.Parse(value, CultureInfo.InvariantCulture);
+            } else if (verb == "set" && control is RangeBase && double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out number)) {
+                ((RangeBase)control).Value = number;
             } else if (verb == "set" && control is TextBox) {
                 ((TextBox)control).Text = value ?? string.Empty;
-            } else if (verb == "set" && control is DatePicker && value != null) {
-                ((DatePicker)control).Value = DateTime.Parse(value, CultureInfo.InvariantCulture);
+            } else if (verb == "set" && control is DatePicker && DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out date)) {
+                ((DatePicker)control).Value = date;
             } else {
                 return Help;
             }

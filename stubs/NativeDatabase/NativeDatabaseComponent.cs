@@ -17,7 +17,6 @@ using System.Xml.Linq;
 
 namespace SMSBackup.Core.Interop {
     public class NativeDatabaseComponent : INativeDatabase {
-        const string PhoneFolderVariable = "SMSBACKUP_PHONE_FOLDER";
         static readonly Regex IsolatedStorePath = new Regex(@"^\\Applications\\Data\\[^\\]+\\Data\\IsolatedStore\\(.+)$", RegexOptions.IgnoreCase);
 
         Stream volume;
@@ -137,11 +136,7 @@ namespace SMSBackup.Core.Interop {
             return match.Success ? match.Groups[1].Value.Replace('\\', '/') : null;
         }
         static string PhonePath(string path) {
-            string folder = Environment.GetEnvironmentVariable(PhoneFolderVariable);
-            if (string.IsNullOrEmpty(folder)) {
-                throw new InvalidOperationException("Set " + PhoneFolderVariable + " to the folder that holds the phone's files");
-            }
-            return Path.Combine(folder, path.TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar));
+            return Path.Combine(System.Windows.Device.Folder, path.TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar));
         }
 
         // Not used by the app.

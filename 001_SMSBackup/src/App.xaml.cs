@@ -17,7 +17,8 @@ namespace SMSBackup
         {
             InitializeComponent();
 
-            RootFrame = new PhoneApplicationFrame();
+            // The toolkit's frame, so that the pages' transitions play.
+            RootFrame = new TransitionFrame();
             RootVisual = RootFrame;
         }
 

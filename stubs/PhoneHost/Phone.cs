@@ -115,10 +115,28 @@ namespace PhoneHost {
                 : bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>());
         }
 
-        /// <summary>The current page as text: each visible element that shows something, then the app bar.</summary>
+        /// <summary>
+        /// The current page as text: the slides that opened it, the first time only, each visible
+        /// element that shows something, then the app bar.
+        /// </summary>
         public string Screen() {
             StringBuilder screen = new StringBuilder();
             screen.AppendLine("==== " + Page.GetType().Name + " ====");
+            TransitionFrame transitions = frame as TransitionFrame;
+            if (transitions != null) {
+                // The slides of the navigation that opened the page, shown once, as they play once.
+                List<string> slides = new List<string>();
+                if (transitions.PlayedOut != null) {
+                    slides.Add("out " + transitions.PlayedOut.Mode);
+                }
+                if (transitions.PlayedIn != null) {
+                    slides.Add("in " + transitions.PlayedIn.Mode);
+                }
+                if (slides.Count > 0) {
+                    screen.AppendLine("(slide " + string.Join(", ", slides) + ")");
+                }
+                transitions.PlayedOut = transitions.PlayedIn = null;
+            }
             Print(Page.Content, screen);
             IApplicationBar bar = Page.ApplicationBar;
             if (bar != null) {

@@ -1,12 +1,13 @@
 // Stand-in for the phone's app framework: pages, navigation, the application bar, the lifetime
-// service, the browser task, the phone's contacts, and the picker, switch and date controls of the
-// phone's control toolkit. No rendering, no animation.
+// service, the browser task, the phone's contacts, and the picker, switch and date controls and the
+// page transitions of the phone's control toolkit. No rendering, no animation.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -65,15 +66,76 @@ namespace Microsoft.Phone.Controls {
             string type = (string)xaml.Attribute(System.Windows.Xaml.XamlLoader.X + "Class");
             Page page = (Page)Activator.CreateInstance(app.GetType(type, true));
             page.NavigationService = service;
-            if (Content != null) {
-                backStack.Push((Page)Content);
+            Page left = (Page)Content;
+            if (left != null) {
+                backStack.Push(left);
             }
             Content = page;
+            OnNavigated(left, page, true);
             return true;
         }
 
         public void GoBack() {
+            Page left = (Page)Content;
             Content = backStack.Pop();
+            OnNavigated(left, (Page)Content, false);
+        }
+
+        internal virtual void OnNavigated(Page left, Page opened, bool forward) { }
+    }
+
+    public enum SlideTransitionMode { SlideLeftFadeIn, SlideLeftFadeOut, SlideRightFadeIn, SlideRightFadeOut }
+
+    public class SlideTransition {
+        public SlideTransitionMode Mode { get; set; }
+    }
+
+    /// <summary>The transitions of one side of a navigation, for each way it goes.</summary>
+    public class NavigationTransition {
+        public SlideTransition Backward { get; set; }
+        public SlideTransition Forward { get; set; }
+    }
+
+    public class NavigationInTransition : NavigationTransition { }
+
+    public class NavigationOutTransition : NavigationTransition { }
+
+    /// <summary>Holds the transitions that a page plays when a navigation opens or leaves it.</summary>
+    public static class TransitionService {
+        static readonly ConditionalWeakTable<UIElement, NavigationInTransition> ins = new ConditionalWeakTable<UIElement, NavigationInTransition>();
+        static readonly ConditionalWeakTable<UIElement, NavigationOutTransition> outs = new ConditionalWeakTable<UIElement, NavigationOutTransition>();
+
+        public static void SetNavigationInTransition(UIElement element, NavigationInTransition value) {
+            ins.AddOrUpdate(element, value);
+        }
+
+        public static void SetNavigationOutTransition(UIElement element, NavigationOutTransition value) {
+            outs.AddOrUpdate(element, value);
+        }
+
+        /// <summary>The slide that a page plays when a navigation opens or leaves it, for the way it goes.</summary>
+        internal static SlideTransition Slide(UIElement page, bool opened, bool forward) {
+            NavigationInTransition open;
+            NavigationOutTransition leave;
+            NavigationTransition transition = page == null ? null
+                : opened ? (ins.TryGetValue(page, out open) ? open : null)
+                : (outs.TryGetValue(page, out leave) ? leave : null);
+            return transition == null ? null : forward ? transition.Forward : transition.Backward;
+        }
+    }
+
+    /// <summary>
+    /// The frame that plays the pages' transitions. No animation: each navigation takes the out
+    /// transition of the page it leaves and the in transition of the page it opens, Forward on
+    /// Navigate and Backward on GoBack, and keeps them until the phone host has shown them.
+    /// </summary>
+    public class TransitionFrame : PhoneApplicationFrame {
+        internal SlideTransition PlayedOut;
+        internal SlideTransition PlayedIn;
+
+        internal override void OnNavigated(Page left, Page opened, bool forward) {
+            PlayedOut = TransitionService.Slide(left, false, forward);
+            PlayedIn = TransitionService.Slide(opened, true, forward);
         }
     }
 

@@ -7,9 +7,21 @@ namespace SMSBackup.Code
     /// </summary>
     public static class PageTransitionService
     {
+        /// <summary>
+        /// The page slides in from the right and out to the left going forward, and back the other way.
+        /// </summary>
         public static void AddSlideTransition(PhoneApplicationPage page)
         {
-            // The slide is animation only, which the stand-in framework does not render.
+            TransitionService.SetNavigationInTransition(page, new NavigationInTransition
+            {
+                Backward = new SlideTransition { Mode = SlideTransitionMode.SlideRightFadeIn },
+                Forward = new SlideTransition { Mode = SlideTransitionMode.SlideLeftFadeIn }
+            });
+            TransitionService.SetNavigationOutTransition(page, new NavigationOutTransition
+            {
+                Backward = new SlideTransition { Mode = SlideTransitionMode.SlideRightFadeOut },
+                Forward = new SlideTransition { Mode = SlideTransitionMode.SlideLeftFadeOut }
+            });
         }
     }
 }

@@ -117,8 +117,10 @@ namespace SMSBackup.Tests.App
                 foreach (var item in new[] { "About:AboutPage", "Export Backup ....:BackupRestorePage", "Filter:FilterPage", "Settings:SettingPage", "Test Feature:StatPage" })
                 {
                     string[] parts = item.Split(':');
-                    Assert.StartsWith("==== " + parts[1] + " ====", s.Do("tap " + parts[0]));
-                    Assert.Equal(main, s.Do("back"));
+                    // Each page slides in from the right going forward and back out the other way.
+                    Assert.StartsWith("==== " + parts[1] + " ====\n(slide out SlideLeftFadeOut, in SlideLeftFadeIn)\n", s.Begin("tap " + parts[0]));
+                    Assert.StartsWith("==== MainPage ====\n(slide out SlideRightFadeOut, in SlideRightFadeIn)\n", s.Begin("back"));
+                    Assert.Equal(main, s.Host.Screen());
                 }
             }
         }

@@ -102,8 +102,8 @@ namespace Microsoft.Phone.Controls {
 
     /// <summary>Holds the transitions that a page plays when a navigation opens or leaves it.</summary>
     public static class TransitionService {
-        static readonly ConditionalWeakTable<UIElement, NavigationInTransition> ins = new ConditionalWeakTable<UIElement, NavigationInTransition>();
-        static readonly ConditionalWeakTable<UIElement, NavigationOutTransition> outs = new ConditionalWeakTable<UIElement, NavigationOutTransition>();
+        static readonly ConditionalWeakTable<UIElement, NavigationTransition> ins = new ConditionalWeakTable<UIElement, NavigationTransition>();
+        static readonly ConditionalWeakTable<UIElement, NavigationTransition> outs = new ConditionalWeakTable<UIElement, NavigationTransition>();
 
         public static void SetNavigationInTransition(UIElement element, NavigationInTransition value) {
             ins.AddOrUpdate(element, value);
@@ -115,12 +115,11 @@ namespace Microsoft.Phone.Controls {
 
         /// <summary>The slide that a page plays when a navigation opens or leaves it, for the way it goes.</summary>
         internal static SlideTransition Slide(UIElement page, bool opened, bool forward) {
-            NavigationInTransition open;
-            NavigationOutTransition leave;
-            NavigationTransition transition = page == null ? null
-                : opened ? (ins.TryGetValue(page, out open) ? open : null)
-                : (outs.TryGetValue(page, out leave) ? leave : null);
-            return transition == null ? null : forward ? transition.Forward : transition.Backward;
+            NavigationTransition transition;
+            if (page == null || !(opened ? ins : outs).TryGetValue(page, out transition)) {
+                return null;
+            }
+            return forward ? transition.Forward : transition.Backward;
         }
     }
 

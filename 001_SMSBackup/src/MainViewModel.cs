@@ -406,15 +406,22 @@ namespace SMSBackup
 
                     // Always applied, so KeyWords must not be null here; string.Contains throws on
                     // null.
-                    msg = msg.Where(m => m.Content.Contains(filter.KeyWords));
+                    msg = msg.Where(m => (m.Content ?? string.Empty).Contains(filter.KeyWords));
 
                     e.Result = msg.ToList();
                 };
             wr.RunWorkerCompleted += (o, e) =>
             {
-                Messages = e.Result as List<SMS>;
-                // Set after Messages so the status text counts the filtered list.
-                MessageStatus = 1;
+                if (e.Error != null)
+                {
+                    MessageBox.Show(e.Error.Message);
+                }
+                else
+                {
+                    Messages = e.Result as List<SMS>;
+                    // Set after Messages so the status text counts the filtered list.
+                    MessageStatus = 1;
+                }
 
                 OnEndApplyFilter();
             };

@@ -1,4 +1,7 @@
+using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using SMSBackup.Core;
 using SMSBackup.Tests.Core;
 using Xunit;
 
@@ -46,6 +49,22 @@ namespace SMSBackup.Tests.App
                 Assert.Contains("There are 6 SMS messages", dinner);
                 Assert.Contains(", Key Word:\"dinner\"", dinner);
                 Assert.Equal(6, Regex.Matches(dinner, @"  [^\n]*dinner[^\n]*\n").Count);
+            }
+        }
+
+        [Fact]
+        public void Keyword_PassesOverAMessageWithNoText()
+        {
+            using (var s = new PhoneSession(phone =>
+            {
+                XElement store = XElement.Load(phone.PathOf(G.StoreVol_System));
+                store.Descendants("Property").First(p => (string)p.Attribute("Id") == SMS.CONENT_FIELD).Remove();
+                store.Save(phone.PathOf(G.StoreVol_System));
+            }))
+            {
+                s.Do("tap Filter");
+                s.Do("set TBKeyWord dinner");
+                Assert.Contains("There are 6 SMS messages", s.Do("tap BTApply"));
             }
         }
 

@@ -16,6 +16,7 @@ namespace SMSBackup
         public static MainViewModel Instance = new MainViewModel();
 
         private BackgroundWorker worker_smsreader;
+        private BackgroundWorker worker_filter;
 
         private MessageType messageType;
         private int messageStatus;
@@ -192,9 +193,9 @@ namespace SMSBackup
         {
             get
             {
-                // 120 messages at 50 per page give 3 pages; an empty list still gives 1. A null
-                // Messages or zero PageSize throws here.
-                return Messages.Count / PageSize + 1;
+                // 120 messages at 50 per page give 3 pages, 100 give 2; an empty list still gives 1.
+                // A null Messages or zero PageSize throws here.
+                return Math.Max(1, (Messages.Count + PageSize - 1) / PageSize);
             }
         }
 
@@ -358,15 +359,16 @@ namespace SMSBackup
         #region Filter
 
         /// <summary>
-        /// Each call uses a new worker, so overlapping runs can both finish and the last one to
-        /// complete sets Messages. The work reads the filter and originMessages fields as they are
-        /// when it runs.
+        /// Each call uses a new worker over the filter and origin list as they are at the call;
+        /// only the latest run sets Messages, so an older run that finishes later is dropped.
         /// </summary>
         internal void ApplyFilterAsync()
         {
             OnBeginApplyFilter();
 
-            BackgroundWorker wr = new BackgroundWorker();
+            SMSFilter filter = this.filter;
+            List<SMS> originMessages = this.originMessages;
+            BackgroundWorker wr = worker_filter = new BackgroundWorker();
             wr.DoWork += (o, e) =>
                 {
 
@@ -412,6 +414,10 @@ namespace SMSBackup
                 };
             wr.RunWorkerCompleted += (o, e) =>
             {
+                if (wr != worker_filter)
+                {
+                    return;
+                }
                 if (e.Error != null)
                 {
                     MessageBox.Show(e.Error.Message);
@@ -496,6 +502,7 @@ namespace SMSBackup
                     DisplayName = c.DisplayName,
                     PhoneNumbers = c.PhoneNumbers.Select(n => n.PhoneNumber).Concat(c.EmailAddresses.Select(n => n.EmailAddress)).ToArray()
                 }).ToArray();
+            OnEndGetContacts();
 
             BeginImportSMS(false);
         }

@@ -50,8 +50,7 @@ namespace SMSBackup
                         {
                             // The picker's index is cast straight to the enum, so the order of its
                             // items must match the order of SMSExportType members.
-                            SMSExportType ct = (SMSExportType)this.LPExportType.SelectedIndex;
-                            worker_export.RunWorkerAsync(ct);
+                            worker_export.RunWorkerAsync((SMSExportType)this.LPExportType.SelectedIndex);
                         }
                         else
                         {
@@ -284,8 +283,7 @@ namespace SMSBackup
                 return;
             }
 
-            string file = e.Result as string;
-            MessageBox.Show(string.Format(AppResources.Info_BackupSuccess, file));
+            MessageBox.Show(string.Format(AppResources.Info_BackupSuccess, e.Result));
         }
 
         #endregion

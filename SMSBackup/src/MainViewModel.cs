@@ -605,7 +605,7 @@ namespace SMSBackup
 
                 try
                 {
-                    ((DirectSMSService)new IsolateStorageSMSService()).LoadSMS(retry, out recipients, out shortMsgs, out messengerMsgs);
+                    new IsolateStorageSMSService().LoadSMS(retry, out recipients, out shortMsgs, out messengerMsgs);
                 }
                 catch (FileOperationFailedException)
                 {

@@ -29,8 +29,7 @@ namespace SMSBackup
             this.LPLanguages.SelectedIndex = SMSSetting.Instance.DisplayLanguage;
             this.LPLanguages.SelectionChanged += (o, e) =>
             {
-                int languages = this.LPLanguages.SelectedIndex;
-                SMSSetting.Instance.DisplayLanguage = languages;
+                SMSSetting.Instance.DisplayLanguage = this.LPLanguages.SelectedIndex;
             };
 
             this.tsExportOption.IsChecked = SMSSetting.Instance.ApplyFilterWhenExport;

@@ -9,7 +9,7 @@ namespace SMSBackup.Core
         /// <summary>
         /// Keys of the message properties as they appear in the message store.
         /// </summary>
-        public const string CONENT_FIELD = "0x37001f";
+        public const string CONTENT_FIELD = "0x37001f";
         public const string TIME_FIELD = "0x550040";
         public const string TIME_FIELD_DELIVERY = "0xe060040";
         public const string DIRECTION_FIELD = "0xe070003";

@@ -35,7 +35,7 @@ namespace SMSBackup.Core {
                 shortMsgs.Add(new SMS {
                     Direction = uint.Parse(Property(message, SMS.DIRECTION_FIELD)) == 0x21 ? SMSDirection.Send : SMSDirection.Receive,
                     Time = XmlConvert.ToDateTime(Property(message, timeField), XmlDateTimeSerializationMode.Local),
-                    Content = Property(message, SMS.CONENT_FIELD),
+                    Content = Property(message, SMS.CONTENT_FIELD),
                     Recipients = new List<Recipient> { recipient }
                 });
             }

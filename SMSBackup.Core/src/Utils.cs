@@ -99,10 +99,10 @@ namespace SMSBackup.Core {
         /// fails while any other handle still holds it or while it is missing.
         /// </summary>
         public static bool IsFileOK(string relativePath) {
-            using (IsolatedStorageFile userStoreForApplication = IsolatedStorageFile.GetUserStoreForApplication()) {
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication()) {
                 Stream stream = null;
                 try {
-                    stream = userStoreForApplication.OpenFile(relativePath, FileMode.Open, FileAccess.Write, FileShare.None);
+                    stream = store.OpenFile(relativePath, FileMode.Open, FileAccess.Write, FileShare.None);
                     return true;
                 } catch {
                     return false;

@@ -519,11 +519,11 @@ namespace SMSBackup
 
                 worker_smsreader.DoWork += (o, e) =>
                 {
-                    List<SMS> disMsg, orgMsg;
+                    List<SMS> shortMsgs, messengerMsgs;
 
-                    LoadSMS((bool)e.Argument, out disMsg, out orgMsg);
+                    LoadSMS((bool)e.Argument, out shortMsgs, out messengerMsgs);
 
-                    e.Result = new KeyValuePair<List<SMS>, List<SMS>>(disMsg, orgMsg);
+                    e.Result = new KeyValuePair<List<SMS>, List<SMS>>(shortMsgs, messengerMsgs);
                 };
                 worker_smsreader.RunWorkerCompleted += FinishImportSMS;
             }

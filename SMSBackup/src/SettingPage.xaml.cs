@@ -62,11 +62,11 @@ namespace SMSBackup
                     this.tbMaxFileOperationTime.Text = SMSSetting.Instance.MaxFileOperationTime.ToString();
                 };
 
-            this.slidertbUpdateFrequency.Value = SMSSetting.Instance.UpdateFrequency;
+            this.sliderUpdateFrequency.Value = SMSSetting.Instance.UpdateFrequency;
             this.tbUpdateFrequency.Text = SMSSetting.Instance.UpdateFrequency.ToString();
-            this.slidertbUpdateFrequency.ValueChanged += (o, e) =>
+            this.sliderUpdateFrequency.ValueChanged += (o, e) =>
                 {
-                    SMSSetting.Instance.UpdateFrequency = (int)slidertbUpdateFrequency.Value;
+                    SMSSetting.Instance.UpdateFrequency = (int)sliderUpdateFrequency.Value;
                     this.tbUpdateFrequency.Text = SMSSetting.Instance.UpdateFrequency.ToString();
                 };
         }

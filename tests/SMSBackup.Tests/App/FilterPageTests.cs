@@ -58,7 +58,7 @@ namespace SMSBackup.Tests.App
             using (var s = new PhoneSession(phone =>
             {
                 XElement store = XElement.Load(phone.PathOf(G.StoreVol_System));
-                store.Descendants("Property").First(p => (string)p.Attribute("Id") == SMS.CONENT_FIELD).Remove();
+                store.Descendants("Property").First(p => (string)p.Attribute("Id") == SMS.CONTENT_FIELD).Remove();
                 store.Save(phone.PathOf(G.StoreVol_System));
             }))
             {

@@ -63,7 +63,7 @@ namespace SMSBackup.Tests.App
                 s.Do("check tsExportOption");
                 s.Do("check cbTryFixTime");
                 Assert.Contains("Max File Operation Time (5~200)  57", s.Do("set sliderMaxFileOperationTime 57.9"));
-                Assert.Contains("Update Frequency (5~20)  15", s.Do("set slidertbUpdateFrequency 15"));
+                Assert.Contains("Update Frequency (5~20)  15", s.Do("set sliderUpdateFrequency 15"));
                 Assert.Null(s.Do("quit"));
 
                 // Try fix time: the import after the restart reads the delivery time.
@@ -72,7 +72,7 @@ namespace SMSBackup.Tests.App
                 Assert.Contains("[x] Apply filter when Export <tsExportOption>", page);
                 Assert.Contains("[x] Try Fix Time (5~20) <cbTryFixTime>", page);
                 Assert.Contains("Max File Operation Time (5~200)  57\nslider 57 (5..200) <sliderMaxFileOperationTime>", page);
-                Assert.Contains("Update Frequency (5~20)  15\nslider 15 (5..20) <slidertbUpdateFrequency>", page);
+                Assert.Contains("Update Frequency (5~20)  15\nslider 15 (5..20) <sliderUpdateFrequency>", page);
                 Assert.Equal(57, SMSSetting.Instance.MaxFileOperationTime);
             }
         }

@@ -110,7 +110,7 @@ namespace SMSBackup.Tests.Core
             {
                 Func<string, uint, string, DateTime, XElement> message = (number, flags, text, time) =>
                     new XElement("Message", new[] {
-                        new[] { SMS.PHONE_NUMBER_FIELD, number }, new[] { SMS.DIRECTION_FIELD, flags.ToString() }, new[] { SMS.CONENT_FIELD, text },
+                        new[] { SMS.PHONE_NUMBER_FIELD, number }, new[] { SMS.DIRECTION_FIELD, flags.ToString() }, new[] { SMS.CONTENT_FIELD, text },
                         new[] { SMS.TIME_FIELD, time.ToString("s") }, new[] { SMS.TIME_FIELD_DELIVERY, time.AddMinutes(5).ToString("s") } }
                         .Select(p => new XElement("Property", new XAttribute("Id", p[0]), p[1])));
                 phone.Write(G.CommsBackupXml_System, new XElement("Messages",
